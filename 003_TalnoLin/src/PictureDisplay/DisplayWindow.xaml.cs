@@ -35,7 +35,7 @@ namespace PictureDisplay
         private RollingGroupWithTextDisplayItem activeImageItem;
 
         private int imageRollCount;
-        private int picturesPerMessage=3;
+        private int picturesPerMessage=Properties.Settings.Default.PicturesPerNewsItem;
  
         private bool throwException = false;
 
@@ -71,18 +71,18 @@ namespace PictureDisplay
             int rows = Properties.Settings.Default.NumberOfPictureRows;
             int cols = Properties.Settings.Default.NumberOfPictureColumns;
 
-            for (int i=0; i<rows; i++)
+            for (int i=0; i<cols; i++)
             {
-                for (int j = 0; j < cols; j++)
+                for (int j = 0; j < rows; j++)
                 {
                     Image image = new Image();
 
-                    RollingGroupWithTextDisplayItem item = new RollingGroupWithTextDisplayItem(image, windowWidth / rows - 50, windowHeight / cols - 50, 
-                        i* (windowWidth / rows), j* (windowHeight / cols), windowWidth, windowHeight, 300.0, 300.0,
+                    RollingGroupWithTextDisplayItem item = new RollingGroupWithTextDisplayItem(image, windowWidth / cols - 50, windowHeight / rows - 50, 
+                        i* (windowWidth / cols), j* (windowHeight / rows), windowWidth, windowHeight, 300.0, 300.0,
                         10.0, true,Brushes.Black,Brushes.White);
                     mainCanvas.Children.Add(item);
-                    Canvas.SetLeft(item, i* (windowWidth / rows));
-                    Canvas.SetTop(item, j* (windowHeight / cols));
+                    Canvas.SetLeft(item, i* (windowWidth / cols));
+                    Canvas.SetTop(item, j* (windowHeight / rows));
 
                     imageItems.Add(item);
 
@@ -90,7 +90,7 @@ namespace PictureDisplay
             }
 
             activeImageItem = imageItems[0];
-            activeImageItem.State = RollingGroupWithTextItemState.LoadingImage;
+            activeImageItem.State = RollingGroupWithTextItemState.starting;
             randomFactor = (int)(this.ActualHeight * (1.0 - sizeFactor)/5.0);
 
             frameTimer = new System.Windows.Threading.DispatcherTimer();
@@ -137,7 +137,7 @@ namespace PictureDisplay
             switch (activeImageItem.State)
             {
                 // got a new image waiting, display it
-                case RollingGroupWithTextItemState.LoadingImage :
+                case RollingGroupWithTextItemState.starting :
                     BitmapImage image = imageCache.GetRandomImage();
                     if (image == null)
                     {
@@ -146,10 +146,10 @@ namespace PictureDisplay
                     activeImageItem.SetImageContent(image);
 
                     break;
-                case RollingGroupWithTextItemState.EndScrollingImage:
+                case RollingGroupWithTextItemState.heldOnDisplay:
                     foreach (RollingGroupWithTextDisplayItem item in imageItems)
                     {
-                        if (item.State == RollingGroupWithTextItemState.LoadingImage)
+                        if (item.State == RollingGroupWithTextItemState.starting)
                         {
 
                             BitmapImage image2 = imageCache.GetRandomImage();
@@ -168,7 +168,7 @@ namespace PictureDisplay
                     List<RollingGroupWithTextDisplayItem> candidateList = new List<RollingGroupWithTextDisplayItem>();
                     foreach (RollingGroupWithTextDisplayItem item in imageItems)
                     {
-                        if ((item != activeImageItem) && (item.State == RollingGroupWithTextItemState.EndScrollingImage))
+                        if ((item != activeImageItem) && (item.State == RollingGroupWithTextItemState.heldOnDisplay))
                         {
                             candidateList.Add(item);
                         }
@@ -183,9 +183,9 @@ namespace PictureDisplay
                     }
 
                     activeImageItem = newItem;
-                    activeImageItem.State = RollingGroupWithTextItemState.ScrollingOffImage;
+                    activeImageItem.State = RollingGroupWithTextItemState.fadingOut;
                     break;
-                case RollingGroupWithTextItemState.Idle:
+                case RollingGroupWithTextItemState.heldOnFadedOut:
                     // time counter for when to do text bodies
                     imageRollCount++;
                     if ((imageRollCount >= picturesPerMessage) && messagesActive)  // need to do message
@@ -334,7 +334,7 @@ namespace PictureDisplay
                     messageNumber = 0;
                     if (messageSource.LoadMessages())
                     {
-                        item.State = ScrollItemState.MessageStartDelay;
+                        item.State = ScrollItemState.completed;
                     }
                 }
             }

@@ -1,0 +1,9 @@
+namespace FlickrFetcher
+{
+    public interface IImageFetcher
+    {
+        string GetRandomPictureUrl();
+        void ReturnRandomPictureUrl(string url);
+        int GetImageCount();
+    }
+}
