@@ -123,7 +123,7 @@ namespace FlickrFetcher
         /// </summary>
         public void ReturnRandomPictureUrl(string url)
         {
-            if (string.IsNullOrEmpty(url) || notHandedOut.Contains(url))
+            if (string.IsNullOrEmpty(url))
             {
                 return;
             }
