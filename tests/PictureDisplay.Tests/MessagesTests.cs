@@ -41,6 +41,24 @@ namespace PictureDisplay.Tests
         }
 
         [Fact]
+        public void ItemsWithNoDateOrEmptyElementsAreStillRead()
+        {
+            using (StandInFolder server = new StandInFolder())
+            {
+                server.Write("news.xml", feed("<item><title>Undated</title><description>Body one</description></item>",
+                                              item("Empty date", "Body two", ""),
+                                              item("Empty body", "", "Wed, 09 Dec 2026 09:00:00 GMT"),
+                                              "<item><description>Untitled body</description><pubDate>Thu, 10 Dec 2026 09:00:00 GMT</pubDate></item>"));
+
+                Messages messages = new Messages(server.Url("news.xml"));
+
+                Assert.Equal(new[] { "Undated", "Empty date", "Empty body", null }, messages.MessageItems.Select(m => m.Title));
+                Assert.Equal(new[] { "Body one", "Body two", null, "Untitled body" }, messages.MessageItems.Select(m => m.BodyString));
+                Assert.Equal(new[] { null, null, "Wed, 09 Dec 2026 09:00:00 GMT", "Thu, 10 Dec 2026 09:00:00 GMT" }, messages.MessageItems.Select(m => m.PubDate));
+            }
+        }
+
+        [Fact]
         public void AUrlWithNoFeedIsRefused()
         {
             using (StandInFolder server = new StandInFolder())

@@ -39,7 +39,7 @@ namespace ImageCaching
         /// <returns></returns>
         public CacheEntry FindOldestEntry()
         {
-            CacheEntry returnEntry = cache[0];
+            CacheEntry returnEntry = null;
             foreach (CacheEntry entry in cache)
             {
                 switch (entry.State)
@@ -49,7 +49,7 @@ namespace ImageCaching
                     case CacheEntryState.inuse:
                         break;   //ignore the element if it's in use.
                     case CacheEntryState.available:
-                        if (entry.UsedCount > returnEntry.UsedCount)
+                        if (returnEntry == null || entry.UsedCount > returnEntry.UsedCount)
                         { //found a more used one, take that instead.
                             returnEntry = entry;
                         }
@@ -57,7 +57,7 @@ namespace ImageCaching
                 }
 
             }
-            return returnEntry;  //no empty ones, return the most used available one.
+            return returnEntry;  //no empty ones, return the most used available one, null if none is available.
 
         }
 
@@ -73,6 +73,10 @@ namespace ImageCaching
                 return false;
             }
             CacheEntry entry = FindOldestEntry();
+            if (entry == null)
+            {
+                return false;
+            }
             urlFetcher.ReturnRandomPictureUrl(entry.ImageUrl);
             //Update the CacheEntry and get a bitmap set up.
             entry.State = CacheEntryState.uploading;

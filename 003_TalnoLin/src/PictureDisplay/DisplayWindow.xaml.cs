@@ -342,6 +342,7 @@ namespace PictureDisplay
 
         private void doExitDisplay()
         {
+            DisableDisplay();
             Close();
             parent.Show();
         }

@@ -310,9 +310,11 @@ namespace PictureDisplay
                 catch (Exception debugException)
                 {
                     MessageBox.Show("Serious failure : " + e.ToString() + " " + debugException.ToString());
+                    doCancel();
                     return;
                 }
                 MessageBox.Show("Program failed. Debug in : " + PictureDisplay.Properties.Settings.Default.DebugFileName);
+                doCancel();
             }
         }
 

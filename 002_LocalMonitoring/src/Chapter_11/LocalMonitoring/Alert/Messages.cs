@@ -42,16 +42,16 @@ namespace MessageReader
 
 		private void loadItem(XmlNode item)
 		{
-			Console.Write("   Item : " + item["title"].FirstChild.Value);
-			string itemTitle = item["title"].FirstChild.Value;
+			Console.Write("   Item : " + item["title"]?.FirstChild?.Value);
+			string itemTitle = item["title"]?.FirstChild?.Value;
 			XmlNode description = item["description"];
 			if (description == null)
 			{
 				Console.WriteLine(" *** Failed");
 				return;
 			}
-			string itemBody = item["description"].FirstChild.Value;
-			string itemDate = item["pubDate"].FirstChild.Value;
+			string itemBody = item["description"].FirstChild?.Value;
+			string itemDate = item["pubDate"]?.FirstChild?.Value;
 			messages.Add(new MessageItem(itemTitle, itemBody, itemDate));
 			Console.WriteLine(" OK");
 		}
