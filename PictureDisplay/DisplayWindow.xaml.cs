@@ -96,7 +96,7 @@ namespace PictureDisplay
             frameTimer = new System.Windows.Threading.DispatcherTimer();
             frameTimer.Tick += OnFrame;
             frameTimer.Interval = TimeSpan.FromSeconds(updateRate);
-            this.KeyDown += PictureWindowKeydown;
+            this.KeyDown += DisplayWindowKeydown;
         }
 
         public void EnableDisplay()
@@ -380,7 +380,7 @@ namespace PictureDisplay
             }
         }
 
-        private void PictureWindowKeydown(object sender, KeyEventArgs e)
+        private void DisplayWindowKeydown(object sender, KeyEventArgs e)
         {
             try
             {
