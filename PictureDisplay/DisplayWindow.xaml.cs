@@ -239,8 +239,7 @@ namespace PictureDisplay
                     // find index of first image item
                     for (int i=0;i<mainCanvas.Children.Count;i++)
                     {
-                        UIElement elem = (UIElement)(mainCanvas.Children[i]);
-                        if (elem as RollingGroupWithTextDisplayItem != null)
+                        if (mainCanvas.Children[i] is RollingGroupWithTextDisplayItem)
                         {
                             index = i;
                         }
