@@ -156,8 +156,7 @@ namespace DisplayItems
 
 
             double newRotation = (rand.NextDouble() * rotateLimit) - rotateLimit / 2;
-            var transform = new RotateTransform(newRotation);
-            RenderTransform = transform;
+            RenderTransform = new RotateTransform(newRotation);
 
         }
         public void SetDocumentContent(FlowDocument document)
