@@ -120,7 +120,7 @@ namespace PictureDisplay
         private Border outerBorder;
         private Canvas mainCanvas;
         private double sizeFactor = 0.8;
-        int messageNumber = 0;
+        int messageNumber = -1;
         int randomFactor;
         private Brush textBrush = Brushes.White;
         

@@ -230,7 +230,7 @@ namespace PictureDisplay
             return true;
         }
 
-        private void loadFlickrImages()
+        private bool loadFlickrImages()
         {
             try
             {
@@ -244,6 +244,7 @@ namespace PictureDisplay
                 {
                     MessageBox.Show("Flickr Exception : " + flickrImages.RecentError(), "Picture Display");
                     doCancel();
+                    return false;
                 }
                 imageCache = new ImageCaching.ImageCache(PictureDisplay.Properties.Settings.Default.ImageCacheSize, flickrImages);
 
@@ -251,6 +252,7 @@ namespace PictureDisplay
                 {
                     imageCache.AddRandomImage();
                 }
+                return true;
             }
             catch (Exception e)
             {
@@ -268,13 +270,15 @@ namespace PictureDisplay
                     doCancel();
                 }
             }
+            return false;
         }
 
-        private void loadRSSMessages()
+        private bool loadRSSMessages()
         {
             try
             {
                 messageStore = new MessageReader.Messages(PictureDisplay.Properties.Settings.Default.RssFeed);
+                return true;
             }
             catch (Exception e)
             {
@@ -292,14 +296,16 @@ namespace PictureDisplay
                     doCancel();
                 }
             }
+            return false;
         }
-        private void buildWindow()
+        private bool buildWindow()
         {
             // This function creates the main display window and gives it the items it needs
             try
             {
                 mainDisplay = new DisplayWindow(this, SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight, imageCache, messageStore);
                 mainDisplay.EnableDisplay();
+                return true;
             }
             catch (Exception e)
             {
@@ -311,11 +317,12 @@ namespace PictureDisplay
                 {
                     MessageBox.Show("Serious failure : " + e.ToString() + " " + debugException.ToString());
                     doCancel();
-                    return;
+                    return false;
                 }
                 MessageBox.Show("Program failed. Debug in : " + PictureDisplay.Properties.Settings.Default.DebugFileName);
                 doCancel();
             }
+            return false;
         }
 
         private void doUpdateStatus()
@@ -336,19 +343,28 @@ namespace PictureDisplay
 
                     // Load the images
                     state = PictureWindowState.busy;
-                    loadFlickrImages();
+                    if (!loadFlickrImages())
+                    {
+                        return;
+                    }
                     state = PictureWindowState.loadingRSS;
                     progress = 50;
                     break;
                 case PictureWindowState.loadingRSS:
                     state = PictureWindowState.busy;
-                    loadRSSMessages();
+                    if (!loadRSSMessages())
+                    {
+                        return;
+                    }
                     state = PictureWindowState.buildingWindow;
                     progress = 70;
                     break;
                 case PictureWindowState.buildingWindow:
                     state = PictureWindowState.busy;
-                    buildWindow();
+                    if (!buildWindow())
+                    {
+                        return;
+                    }
                     progress = 100;
                     Hide();
                     state = PictureWindowState.hidden;
