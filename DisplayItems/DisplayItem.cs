@@ -31,13 +31,13 @@ namespace DisplayItems
             set { border.BorderBrush = value; }
         }
 
-        public double TargetWidth
+        public virtual double TargetWidth
         {
             get { return this.Width; }
             set { this.Width = value; recalculateSizes(); }
         }
 
-        public double TargetHeight
+        public virtual double TargetHeight
         {
             get { return this.Height; }
             set { this.Height = value; recalculateSizes(); }
@@ -61,7 +61,7 @@ namespace DisplayItems
             this.Background = Brushes.Transparent;
 
             shadow = new DropShadowBitmapEffect();
-            shadow.Color = Colors.Black;
+            shadow.Color = (inShadowBrush as SolidColorBrush)?.Color ?? Colors.Black;
             border.BitmapEffect = shadow;
 
             

@@ -52,6 +52,16 @@ namespace DisplayItems
             }
         }
 
+        public override double TargetWidth
+        {
+            set { screenWidth = value; recalculateSizes(); }
+        }
+
+        public override double TargetHeight
+        {
+            set { screenHeight = value; recalculateSizes(); }
+        }
+
         protected override void recalculateSizes()
         {
 

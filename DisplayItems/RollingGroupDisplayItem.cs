@@ -51,6 +51,16 @@ namespace DisplayItems
             }
         }
 
+        public override double TargetWidth
+        {
+            set { screenWidth = value; recalculateSizes(); }
+        }
+
+        public override double TargetHeight
+        {
+            set { screenHeight = value; recalculateSizes(); }
+        }
+
         protected override void recalculateSizes()
         {
 
